@@ -30,8 +30,9 @@ namespace DDBS_test
 
 
         /// <summary>
-        /// Null unless set, which ToString, getMs and getVs do not allow.
+        /// Stored as Peaks, as the server writes it. Null unless set, which ToString, getMs and getVs do not allow.
         /// </summary>
+        [Raven.Imports.Newtonsoft.Json.JsonProperty("Peaks")]
         public List<Peak> Peeks { get => peeks; set => peeks = value; }
 
         public Sample()

@@ -7,6 +7,7 @@ using Raven.Client.Shard;
 using Raven.Client.Connection;
 using System.Linq.Expressions;
 using DDBS_Server.Models;
+using DDBS_test;
 using Raven.Client.Document;
 using Raven.Abstractions.Indexing;
 using System.IO;
@@ -43,6 +44,7 @@ namespace DDBS_Server.APIControllers
                 catch
                 {
                     var shard = new Shard("local", RavenContext.ServerDB.Url, "DDBS");
+                    shards = new List<Shard>();
                     shards.Add(shard);
                 }
             };

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using DDBS_Server.Models;
+using DDBS_test;
 
 namespace DDBS_Server.ViewControllers
 {
