@@ -1,0 +1,1 @@
+<%@ Application Inherits="DDBS_Server.MvcApplication" Language="C#" %>
