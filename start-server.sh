@@ -3,9 +3,7 @@
 # and shard JG) and 8082 (shard JG1), Mono's FastCGI server with the web app, and nginx serving it
 # on 127.0.0.1:8080. Build first (README). Logs go to /tmp/ddbs-*.log.
 cd "$(dirname "$0")"
-for port in 8081 8082; do
-    mono stubs/RavenServer/bin/Debug/net48/RavenServer.exe $port > /tmp/ddbs-raven$port.log 2>&1 &
-done
+stubs/RavenServer/start.sh
 fastcgi-mono-server4 /applications=/:"$PWD/001_DDBSServer/src" /socket=tcp:127.0.0.1:9000 > /tmp/ddbs-fastcgi.log 2>&1 &
 nginx -p "$PWD/001_DDBSServer" -c nginx.conf > /tmp/ddbs-nginx.log 2>&1 &
 for i in $(seq 60); do
