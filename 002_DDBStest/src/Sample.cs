@@ -30,8 +30,9 @@ namespace DDBS_test
 
 
         /// <summary>
-        /// Stored as Peaks, as the server writes it. Null unless set, which ToString, getMs and getVs do not allow.
+        /// Null unless set, which ToString, getMs and getVs do not allow.
         /// </summary>
+        // Stored as Peaks, the name the server's samples and its index map use.
         [Raven.Imports.Newtonsoft.Json.JsonProperty("Peaks")]
         public List<Peak> Peeks { get => peeks; set => peeks = value; }
 

@@ -82,7 +82,7 @@ namespace RavenServer
                     Reply(response, 404, null);
                     return;
                 }
-                var metadata = WithStoreMetadata(doc);
+                var metadata = MetadataOf(doc);
                 foreach (var property in metadata.Properties().Where(p => !p.Name.StartsWith("@")))
                     response.Headers[property.Name] = property.Value.ToString(Formatting.None).Trim('"');
                 response.Headers["ETag"] = "\"" + metadata.Value<string>("@etag") + "\"";
@@ -124,7 +124,7 @@ namespace RavenServer
                     results.Add(new JObject
                     {
                         ["Etag"] = etag, ["Method"] = "PUT", ["Key"] = key,
-                        ["Metadata"] = WithStoreMetadata(db.Docs[key])
+                        ["Metadata"] = MetadataOf(db.Docs[key])
                     });
                 }
                 Reply(response, 200, results);
@@ -219,7 +219,7 @@ namespace RavenServer
             return metadata.Value<string>("@etag");
         }
 
-        static JObject WithStoreMetadata(JObject doc)
+        static JObject MetadataOf(JObject doc)
         {
             return (JObject)doc["@metadata"].DeepClone();
         }
