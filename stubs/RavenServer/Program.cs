@@ -54,7 +54,18 @@ namespace RavenServer
 
         static string NextEtag()
         {
-            return "01000000-0000-0001-0000-" + (++lastEtag).ToString("X12");
+            return Etag(++lastEtag);
+        }
+
+        static string Etag(long number)
+        {
+            return "01000000-0000-0001-0000-" + number.ToString("X12");
+        }
+
+        static IEnumerable<JObject> Collection(Database db, string name)
+        {
+            return db.Docs.Values.Where(d => string.Equals(
+                d["@metadata"].Value<string>("Raven-Entity-Name"), name, StringComparison.OrdinalIgnoreCase));
         }
 
         static void Handle(HttpListenerRequest request, HttpListenerResponse response)
@@ -147,9 +158,7 @@ namespace RavenServer
             else if (path.StartsWith("/indexes/dynamic/") && method == "GET")
             {
                 var collection = path.Substring("/indexes/dynamic/".Length);
-                var docs = db.Docs.Values.Where(d => string.Equals(
-                    d["@metadata"].Value<string>("Raven-Entity-Name"), collection, StringComparison.OrdinalIgnoreCase));
-                ReplyQuery(response, "dynamic/" + collection, docs, query);
+                ReplyQuery(response, "dynamic/" + collection, Collection(db, collection), query);
             }
             else if (path == "/indexes/SamplesByTopPeaks" && method == "GET")
             {
@@ -159,8 +168,7 @@ namespace RavenServer
                     return;
                 }
                 var ranges = Regex.Matches(query["query"] ?? "", @"(\w+):\[(\S+) TO (\S+)\]").Cast<Match>().ToList();
-                var docs = db.Docs.Values
-                    .Where(d => string.Equals(d["@metadata"].Value<string>("Raven-Entity-Name"), "Samples", StringComparison.OrdinalIgnoreCase))
+                var docs = Collection(db, "Samples")
                     .Select(d => new { Doc = d, Entry = TopPeaksEntry(d) })
                     .Where(e => e.Entry != null && ranges.All(r => InRange(e.Entry, r)))
                     .Select(e => e.Doc);
@@ -266,7 +274,7 @@ namespace RavenServer
             var all = docs.ToList();
             int start = int.Parse(query["start"] ?? "0");
             int pageSize = int.Parse(query["pageSize"] ?? "128");
-            string now = DateTime.UtcNow.ToString("o"), etag = "01000000-0000-0001-0000-" + lastEtag.ToString("X12");
+            string now = DateTime.UtcNow.ToString("o"), etag = Etag(lastEtag);
             response.Headers["ETag"] = "\"" + etag + "\"";
             Reply(response, 200, new JObject
             {
