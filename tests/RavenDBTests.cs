@@ -118,9 +118,9 @@ namespace Tests
         }
 
         [Fact]
-        public void UnknownShardName_LeavesNoStore()
+        public void UnknownShardName_FailsTheConstructor()
         {
-            Assert.Throws<NullReferenceException>(() => new RavenDB("nowhere").GetSampleByID("samples/1"));
+            Assert.Throws<InvalidOperationException>(() => new RavenDB("nowhere"));
         }
 
         [Fact]

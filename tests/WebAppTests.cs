@@ -64,7 +64,10 @@ namespace Tests
 
             Assert.Equal(HttpStatusCode.Found, PostForm("/Account/Login?returnUrl=%2FDatabases", "userName", "admin", "password", "ddbs-admin").StatusCode);
             var name = "web" + Guid.NewGuid().ToString("N");
-            PostForm("/Databases/Add", "dbName", name, "dbIdentifier", "id-" + name, "dbURL", "http://localhost:8082", "dbShard", "DDBS");
+            // A post without the list page's anti-forgery token is refused.
+            Assert.Equal(HttpStatusCode.InternalServerError, PostForm("/Databases/Add", "dbName", name, "dbIdentifier", "x", "dbURL", "http://localhost:8082", "dbShard", "DDBS").StatusCode);
+            var token = System.Text.RegularExpressions.Regex.Match(Get("/Databases"), "__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)").Groups[1].Value;
+            PostForm("/Databases/Add", "__RequestVerificationToken", token, "dbName", name, "dbIdentifier", "id-" + name, "dbURL", "http://localhost:8082", "dbShard", "DDBS");
             try
             {
                 var list = Get("/Databases");
@@ -93,6 +96,8 @@ namespace Tests
             Assert.Equal("\"--stored--\"", Get("/api/samples/" + id));
             var json = "[{\"Name\":\"rand" + id + "\",\"Shard\":\"JG\",\"Peaks\":[{\"M\":1,\"V\":3},{\"M\":2,\"V\":2},{\"M\":3,\"V\":1}]}]";
             Assert.Equal("\"stored\"", Post("/api/samples/storeRandSamples", new StringContent(json, System.Text.Encoding.UTF8, "application/json")).Content.ReadAsStringAsync().Result);
+            var unknownShard = new StringContent(json.Replace("\"JG\"", "\"nowhere\""), System.Text.Encoding.UTF8, "application/json");
+            Assert.Contains("shard id 'nowhere'", Post("/api/samples/storeRandSamples", unknownShard).Content.ReadAsStringAsync().Result);
             var all = Get("/api/samples/getall");
             Assert.Contains("\"Name\":\"Sample " + id + "\",\"Author\":null,\"Company\":null,\"Shard\":\"JG1\"", all);
             Assert.Contains("\"Name\":\"rand" + id + "\"", all);

@@ -101,16 +101,16 @@ namespace DDBS_test
 
             // To read the file, 
             // create a StreamReader.
-            TextReader r = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + "\\Shard_config.xml");
+            using (TextReader r = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + "\\Shard_config.xml"))
+            {
+                // Call the Deserialize method and cast to the object type.
+                Object o = mySerializer.Deserialize(r);
+                shards = (Shards)o;
 
-            // Call the Deserialize method and cast to the object type.
-            Object o = mySerializer.Deserialize(r);
-            shards = (Shards)o;
-          
 
-          
 
-            r.Close();
+                r.Close();
+            }
 
 
             shardStores = new Dictionary<string, IDocumentStore>();
@@ -154,6 +154,10 @@ namespace DDBS_test
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (store != null))
+            {
+                store.Dispose();
             }
             base.Dispose(disposing);
         }

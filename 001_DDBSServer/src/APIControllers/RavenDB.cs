@@ -18,7 +18,7 @@ namespace DDBS_Server.APIControllers
     /// <summary>
     /// Data access over every known shard, or over one shard chosen by name.
     /// </summary>
-    public class RavenDB
+    public class RavenDB : IDisposable
     {
         private Dictionary<string, IDocumentStore> shardStores;
         private List<Shard> shards;
@@ -92,13 +92,15 @@ namespace DDBS_Server.APIControllers
                         throw new Exception();
                 }
                 catch
-                { }
+                {
+                    shards = new List<Shard> { new Shard("local", RavenContext.ServerDB.Url, "DDBS") };
+                }
             }
 
             try
             {
-                // If the name matches no shard, First throws, the exception is only traced, and
-                // store stays null, so later calls on this instance fail.
+                // If the name matches no shard, First throws; the exception is traced and
+                // rethrown, so no instance is left without a store.
                 var shard = shards.Where(s => s.Name.Equals(selShard)).First();
                 var uri = shard.URL;
                 store = new DocumentStore { Url = uri, DefaultDatabase = "DDBS" }.Initialize();
@@ -106,8 +108,15 @@ namespace DDBS_Server.APIControllers
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
+                throw;
             }
 
+        }
+
+        // Disposes the store and, for the sharded store, every shard's store.
+        public void Dispose()
+        {
+            store.Dispose();
         }
 
         //Put Indexes into all shards

@@ -23,25 +23,27 @@ namespace DDBS_Server.APIControllers
         [Route("api/samples/putindexes")]
         public string[] PutIndexes()
         {
-            RavenDB raven = new RavenDB();
-            return raven.PutIndexes();
+            using (RavenDB raven = new RavenDB())
+                return raven.PutIndexes();
         }
         
         [Route("api/samples/shardlist")]
         [HttpGet]
         public string ShardList()
         {
-            RavenDB raven = new RavenDB();
-            string shardList = string.Join(";", raven.GetShardNames());
-            return shardList;   
+            using (RavenDB raven = new RavenDB())
+            {
+                string shardList = string.Join(";", raven.GetShardNames());
+                return shardList;
+            }
         }
 
         [Route("api/samples/getall")]
         [HttpGet]
         public List<Sample> GetAll()
         {
-            RavenDB raven = new RavenDB();
-            return raven.GetAllSamples();
+            using (RavenDB raven = new RavenDB())
+                return raven.GetAllSamples();
         }
         
         // GET api/samples/5
@@ -66,27 +68,33 @@ namespace DDBS_Server.APIControllers
                 new Peak(id - 0.87, rand.Next(1, 200))
             };
 
-            RavenDB raven = new RavenDB();
-            return raven.StoreSample(newSample);
+            using (RavenDB raven = new RavenDB())
+                return raven.StoreSample(newSample);
         }
 
         [Route("api/samples/getsamplesbtp")]
         [HttpPost]
         public List<Sample> GetSamples([FromBody] SamplesRequest request)
         {
-            RavenDB raven = new RavenDB();
-            return raven.GetSamplesByTopPeaks(request.simSample, request.tolerance, request.ratioTolerance);
+            using (RavenDB raven = new RavenDB())
+                return raven.GetSamplesByTopPeaks(request.simSample, request.tolerance, request.ratioTolerance);
         }
 
         [Route("api/samples/storeRandSamples")]
         [HttpPost]
         public string storeRandSamples([FromBody] List<Sample> samples)
         {
-            RavenDB raven = new RavenDB();
-            foreach (Sample samp in samples)
-                raven.StoreSample(samp);
+            // Each sample's error text is answered in place of "stored".
+            var errors = new List<string>();
+            using (RavenDB raven = new RavenDB())
+                foreach (Sample samp in samples)
+                {
+                    string result = raven.StoreSample(samp);
+                    if (result != "--stored--")
+                        errors.Add(result);
+                }
 
-            return "stored";
+            return errors.Count == 0 ? "stored" : string.Join(Environment.NewLine, errors);
         }
 
         // POST api/samples/storeSamples

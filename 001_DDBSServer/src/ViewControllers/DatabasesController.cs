@@ -46,6 +46,7 @@ namespace DDBS_Server.ViewControllers
 
         // POST: Databases/Add
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Add(FormCollection collection)
         {
             try
@@ -64,14 +65,15 @@ namespace DDBS_Server.ViewControllers
                     s.Store(shard);
                     s.SaveChanges();
                 }
-                System.Threading.Tasks.Task.Delay(1000);  
+                System.Threading.Tasks.Task.Delay(1000).Wait();
                 return RedirectToAction("Index");
             }
-            catch
+            catch (Exception ex)
             {
-                // Any failure redirects to the list just as success does, so the caller cannot
-                // tell them apart.
-                return RedirectToAction("Index");
+                // A failure shows the list page with the error in place of the list.
+                ViewBag.Error = "Cannot store the database.";
+                ViewBag.ErrorDetail = ex.ToString();
+                return View("Index");
             }
         }
 
