@@ -12,7 +12,7 @@ namespace DDBS_test
         private string shard;
         private string originShard;
 
-        private List<Peak> peeks;
+        private List<Peak> peaks;
 
         public string Name { get => name; set => name = value; }
 
@@ -32,9 +32,7 @@ namespace DDBS_test
         /// <summary>
         /// Null unless set, which ToString, getMs and getVs do not allow.
         /// </summary>
-        // Stored as Peaks, the name the server's samples and its index map use.
-        [Raven.Imports.Newtonsoft.Json.JsonProperty("Peaks")]
-        public List<Peak> Peeks { get => peeks; set => peeks = value; }
+        public List<Peak> Peaks { get => peaks; set => peaks = value; }
 
         public Sample()
         {
@@ -45,19 +43,19 @@ namespace DDBS_test
             this.Name = Name;
         }
 
-        public Sample(string Name, List<Peak> Peeks)
+        public Sample(string Name, List<Peak> Peaks)
         {
             this.Name = Name;
-            this.Peeks = Peeks;
+            this.Peaks = Peaks;
 
 
         }
 
-        public Sample(string Name, string Shard, List<Peak> Peeks)
+        public Sample(string Name, string Shard, List<Peak> Peaks)
         {
             this.Name = Name;
             this.Shard = Shard;
-            this.Peeks = Peeks;
+            this.Peaks = Peaks;
 
 
         }
@@ -65,8 +63,8 @@ namespace DDBS_test
         public override string ToString()
         {
             // Three peaks give "p1; p2; p3", each part from Peak.ToString.
-            string peeks = string.Join("; ", Peeks);
-            return String.Format("Name: {0}, Shard: {1} => {2}", Name,Shard, peeks);
+            string peaks = string.Join("; ", Peaks);
+            return String.Format("Name: {0}, Shard: {1} => {2}", Name,Shard, peaks);
         }
 
 
@@ -75,12 +73,12 @@ namespace DDBS_test
         /// </summary>
         public double[] getMs()
         {
-            return Peeks.Select(p => p.M).ToArray();
+            return Peaks.Select(p => p.M).ToArray();
         }
 
         public decimal[] getVs()
         {
-            return Peeks.Select(p => p.V).ToArray();
+            return Peaks.Select(p => p.V).ToArray();
         }
 
 
