@@ -45,10 +45,10 @@ namespace DDBS_test
                 try
                 {
                     // Retrieve all the samples from all shards
-                    Sample[] array = session.Query<Sample>().ToArray();
-                    foreach (Sample e in array)
+                    Sample[] samples = session.Query<Sample>().ToArray();
+                    foreach (Sample sample in samples)
                     {
-                        WriteLogLine(e.ToString());
+                        WriteLogLine(sample.ToString());
                     }
                 }
                 catch
@@ -104,8 +104,7 @@ namespace DDBS_test
             using (TextReader r = new StreamReader(AppDomain.CurrentDomain.BaseDirectory + "\\Shard_config.xml"))
             {
                 // Call the Deserialize method and cast to the object type.
-                Object o = mySerializer.Deserialize(r);
-                shards = (Shards)o;
+                shards = (Shards)mySerializer.Deserialize(r);
 
 
 
