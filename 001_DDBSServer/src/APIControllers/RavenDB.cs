@@ -43,9 +43,7 @@ namespace DDBS_Server.APIControllers
                 }
                 catch
                 {
-                    var shard = new Shard("local", RavenContext.ServerDB.Url, "DDBS");
-                    shards = new List<Shard>();
-                    shards.Add(shard);
+                    shards = new List<Shard> { new Shard("local", RavenContext.ServerDB.Url, "DDBS") };
                 }
             };
 
@@ -102,8 +100,7 @@ namespace DDBS_Server.APIControllers
                 // If the name matches no shard, First throws; the exception is traced and
                 // rethrown, so no instance is left without a store.
                 var shard = shards.Where(s => s.Name.Equals(selShard)).First();
-                var uri = shard.URL;
-                store = new DocumentStore { Url = uri, DefaultDatabase = "DDBS" }.Initialize();
+                store = new DocumentStore { Url = shard.URL, DefaultDatabase = "DDBS" }.Initialize();
             }
             catch (Exception ex)
             {
@@ -255,11 +252,9 @@ namespace DDBS_Server.APIControllers
                 try
                 {
                     session.Store(sample);
-                    string id = sample.Id;
-
                     // The attachment is sent straight to the database at once, before SaveChanges,
                     // so it may be stored even if saving the sample fails.
-                    store.DatabaseCommands.PutAttachment(id, null, data, null);
+                    store.DatabaseCommands.PutAttachment(sample.Id, null, data, null);
                     session.SaveChanges();
                     return "--stored--";
                 }
@@ -361,8 +356,7 @@ namespace DDBS_Server.APIControllers
                 try
                 {
                     // Reads the attachment with a direct command; the session is not used here.
-                    var att = store.DatabaseCommands.GetAttachment(sid);
-                    return att;
+                    return store.DatabaseCommands.GetAttachment(sid);
                 }
                 catch (Exception)
                 {

@@ -32,10 +32,7 @@ namespace DDBS_Server.APIControllers
         public string ShardList()
         {
             using (RavenDB raven = new RavenDB())
-            {
-                string shardList = string.Join(";", raven.GetShardNames());
-                return shardList;
-            }
+                return string.Join(";", raven.GetShardNames());
         }
 
         [Route("api/samples/getall")]
