@@ -203,10 +203,7 @@ namespace RavenServer
             }
             else if (path.StartsWith("/admin/databases/") && method == "PUT")
             {
-                var name = path.Substring("/admin/databases/".Length);
-                if (!databases.ContainsKey(name))
-                    databases[name] = new Database();
-                Put(databases["<system>"], "Raven/Databases/" + name, (JObject)ReadJson(request), new JObject());
+                Put(db, "Raven/Databases/" + path.Substring("/admin/databases/".Length), (JObject)ReadJson(request), new JObject());
                 Reply(response, 200, null);
             }
             else
